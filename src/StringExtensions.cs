@@ -24,7 +24,7 @@ namespace JaltaZo
             else
                 return "";
         }
-        public static bool All(params string[] values)
+        public static bool All(this string[] values)
         {
             return values.All(v => v.HasValue());
         }
