@@ -35,8 +35,9 @@ internal class CheckScanApi
     {
         // HTTP Basic credential: base64 of the UTF-8 text username:password.
         Authentication = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
-        // The host setting is a subdomain label that the full server address is built around.
-        Server = "https://" + host + ".checkscan.example";
+        // The host setting is a subdomain label that the full server address is built around:
+        // the ServerAddress setting, with {0} standing for it.
+        Server = string.Format(Properties.Settings.Default.ServerAddress, host);
 
         // A transport failure still calls after, with an empty ApiResult whose Success is false,
         // so the caller has a single path to handle.
