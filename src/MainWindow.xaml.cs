@@ -646,6 +646,9 @@ namespace JaltaZo
             // Enter saves the current scan and advances to the next one.
             if (e.Key == Key.Enter || e.Key == Key.LineFeed)
             {
+                // The boxes write to the scan when they lose focus, so the typed text is taken
+                // first.
+                (sender as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
                 NextCheckScan();
             }
         }
