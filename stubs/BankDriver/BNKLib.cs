@@ -106,10 +106,7 @@ public class BNKLib
         micr = ocr = null;
         iqa = null;
 
-        if (next < checks.Length && !cancelled)
-        {
-            Thread.Sleep(500);
-        }
+        Thread.Sleep(500);
 
         if (next >= checks.Length || cancelled)
         {
