@@ -58,17 +58,17 @@ internal class CheckScanApi
         Action<List<string[]>> after,
         Action<Exception> error = null)
     {
-        // On success the list of pattern pairs is unwrapped. On an HTTP failure with a readable
-        // envelope, the server's Data text becomes the exception message.
+        // On success the list of pattern pairs is unwrapped. On an HTTP failure the server's Data
+        // text becomes the exception message, or the status's reason without a readable envelope.
         return ExecuteJson(GetClient(UrlPatterns), new ApiMessage(), r =>
         {
             if (r.Success)
             {
                 after.Invoke(r.Data.ReadData<List<string[]>>());
             }
-            else if (r.Data != null)
+            else
             {
-                error?.Invoke(new(r.Data.Data));
+                error?.Invoke(new(r.Data?.Data ?? r.Message.ReasonPhrase));
             }
         }, error);
     }

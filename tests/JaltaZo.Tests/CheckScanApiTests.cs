@@ -94,10 +94,18 @@ public class CheckScanApiTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public async Task WrongCredentialsAreRefusedBeyondSignIn()
+    public async Task PatternsRefusedOrAnsweredWithoutAnEnvelopeAreAnError()
     {
         await SignIn(server.Address, "wrong");
         Exception error = null;
+
+        await CheckScanApi.GetPatterns(p => { }, e => error = e);
+
+        Assert.NotNull(error);
+
+        // An address where no check scan API answers gives a bare 404.
+        await SignIn(server.Address + "/nowhere", "demo-password");
+        error = null;
 
         await CheckScanApi.GetPatterns(p => { }, e => error = e);
 
