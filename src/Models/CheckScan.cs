@@ -271,9 +271,10 @@ internal class CheckScan : INotifyPropertyChanged, IDisposable
     {
         // if check card micr reader, account range (on o's) may be top
         Match match = Regex.Match(micrData, "[o\\s]([0-9\\-]+)o");
-        string text = "";
+        // An account already taken from a pattern is kept, as routing and check are.
+        string text = AccountNumber;
 
-        if (match.Success)
+        if (!text.HasValue() && match.Success)
         {
             // Groups[0] is the whole match, so the surrounding o or space is removed by Replace
             // and Trim, and the candidate is kept only if it is still an unclaimed run.
@@ -304,7 +305,7 @@ internal class CheckScan : INotifyPropertyChanged, IDisposable
         // handle check cards micr reader reads. item range (between o's) may be on the bottom
         Match match = Regex.Match(micrData, "(o*[0-9]+o*)$");
 
-        if (match.Success)
+        if (!CheckNumber.HasValue() && match.Success)
         {
             // Example: a line ending in o0001042o yields 0001042, which is stored as 1042 because
             // that run is still in the list.
