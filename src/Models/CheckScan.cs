@@ -60,7 +60,12 @@ internal class CheckScan : INotifyPropertyChanged, IDisposable
         set
         {
             // Null becomes an empty string, and parsing runs again on every set, even when the
-            // value is unchanged.
+            // value is unchanged. A changed line first drops the numbers taken from the old one.
+            if (micrData != null && micrData != (value ?? ""))
+            {
+                RoutingNumber = AccountNumber = CheckNumber = "";
+            }
+
             SetField(ref micrData, value ?? "");
             ParseMicr();
         }
