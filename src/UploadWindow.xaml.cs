@@ -44,10 +44,19 @@ public partial class UploadWindow : Window
         {
             // Runs on the HTTP continuation thread, so the bound collection is only changed inside
             // Dispatcher.Invoke below.
-            List<Bundle> bundles = r.Data.ReadData<List<Bundle>>();
+            // A failed status or an unreadable body gives no list, which is told like a network
+            // error.
+            List<Bundle> bundles = r.Data?.ReadData<List<Bundle>>();
 
             Dispatcher.Invoke(() =>
             {
+                if (bundles == null)
+                {
+                    Enabled(true);
+                    MessageBox.Show(this, "The server did not return the bundles", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
+
                 Bundles.Clear();
                 Bundles.Add(new() { Id = 0, Type = "(Create a new bundle)" });
 
