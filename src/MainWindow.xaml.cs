@@ -184,10 +184,11 @@ namespace JaltaZo
                     CheckScanApi.Upload(scan, r =>
                     {
                         // With 0 from the dialog, the first response's Data.Id, say 42, replaces
-                        // bundleId, so every later scan gets BundleId 42 at the assignment above.
+                        // bundleId, so every later scan gets BundleId 42 at the assignment above;
+                        // a response without data leaves it 0 for the next scan.
                         if (bundleId == 0)
                         {
-                            bundleId = r.Data.Id;
+                            bundleId = r.Data?.Id ?? 0;
                             scan.BundleId = bundleId;
                         }
 
