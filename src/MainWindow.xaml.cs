@@ -54,7 +54,7 @@ namespace JaltaZo
         /// <summary>
         /// Null until the user picks a file under Log to File; until then WriteLog does nothing.
         /// </summary>
-        private StreamWriter logFile;
+        private TextWriter logFile;
         private bool HasMessageBox
         {
             get => hasMessageBox; 
@@ -608,8 +608,9 @@ namespace JaltaZo
             {
                 try
                 {
-                    // From here on WriteLog writes to this file.
-                    logFile = File.CreateText(dialog.FileName);
+                    // From here on WriteLog writes to this file. Synchronized, so lines from
+                    // several threads, or while a flush is pending, are written one at a time.
+                    logFile = TextWriter.Synchronized(File.CreateText(dialog.FileName));
                 }
                 catch (Exception ex)
                 {
