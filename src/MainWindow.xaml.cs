@@ -608,8 +608,11 @@ namespace JaltaZo
             {
                 try
                 {
-                    // From here on WriteLog writes to this file. Synchronized, so lines from
-                    // several threads, or while a flush is pending, are written one at a time.
+                    // From here on WriteLog writes to this file, the earlier one being closed.
+                    // Synchronized, so lines from several threads, or while a flush is pending,
+                    // are written one at a time.
+                    logFile?.Dispose();
+                    logFile = null;
                     logFile = TextWriter.Synchronized(File.CreateText(dialog.FileName));
                 }
                 catch (Exception ex)
