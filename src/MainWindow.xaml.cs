@@ -130,9 +130,11 @@ namespace JaltaZo
 
         private void btnScan_Click(object sender, RoutedEventArgs e)
         {
-            // A scan first reconnects when the last reported status was off-line or no response.
+            // A scan first reconnects when the last reported status was off-line or no response,
+            // closing the old connection as Settings does.
             if (data.StatusFlags.OFF_LINE || data.StatusFlags.NO_RESPONSE)
             {
+                scanner.Close();
                 ConnectScanner();
             }
 
