@@ -1,7 +1,7 @@
 /*
  * Converts drawing images for upload and display. Both GetBase64String overloads encode the image
  * as PNG and return its Base64 text. ToBitmapImage hands a System.Drawing image to WPF through a
- * temporary BMP file.
+ * temporary BMP file, which is queued for deletion once read.
  */
 using System.Windows.Media.Imaging;
 using System.IO;
@@ -50,6 +50,8 @@ namespace JaltaZo
             r.BeginInit();
             r.UriSource = new Uri(filename);
             r.EndInit();
+            // The pixels are loaded, so the temp file is queued for the App's deletion pass.
+            App.DeleteFile(filename);
             // Freezing makes the image read-only so other threads can use it.
             r.Freeze();
             return r;
