@@ -59,10 +59,14 @@ namespace JaltaZo
             {
                 try
                 {
-                    if (File.Exists(CacheFiles[0]))
-                        File.Delete(CacheFiles[0]);
-                    CacheFiles.RemoveAt(0);
-
+                    // The lock keeps DeleteFile and a second pass (the timer during the exit
+                    // drain) from changing the list under this one.
+                    lock (CacheFiles)
+                    {
+                        if (File.Exists(CacheFiles[0]))
+                            File.Delete(CacheFiles[0]);
+                        CacheFiles.RemoveAt(0);
+                    }
                 }
                 catch
                 {
@@ -78,7 +82,10 @@ namespace JaltaZo
         /// </summary>
         internal static void DeleteFile(string path)
         {
-            CacheFiles.Add(path);
+            lock (CacheFiles)
+            {
+                CacheFiles.Add(path);
+            }
         }
 
         internal static void StartHelp()
