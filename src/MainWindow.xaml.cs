@@ -724,11 +724,20 @@ namespace JaltaZo
             if (pattern.IsValidRegex())
             {
                 btnSavePattern.IsEnabled = false;
-                // The pattern is added locally right away, before the server confirms it.
-                App.CheckPatterns.Add(new[] { bank, pattern });
+                // The pattern is added locally right away, before the server confirms it, and
+                // taken out again when the server does not store it.
+                var entry = new[] { bank, pattern };
+                App.CheckPatterns.Add(entry);
 
                 CheckScanApi.AddPattern(bank, pattern, r =>
                 {
+                    if (!r.Success)
+                    {
+                        App.CheckPatterns.Remove(entry);
+                        Error(r.Data?.Data ?? "Failed to save the check pattern");
+                        return;
+                    }
+
                     WriteLog("Added check pattern " + bank + ": " + pattern);
                     Dispatcher.Invoke(() =>
                     {
@@ -738,7 +747,8 @@ namespace JaltaZo
                 },
                 ex =>
                 {
-                    WriteLog($"Add check pattern failed: {ex}");
+                    App.CheckPatterns.Remove(entry);
+                    Error($"Add check pattern failed: {ex}");
                 })
                 .ContinueWith(t =>
                 {
