@@ -130,11 +130,9 @@ namespace JaltaZo
 
         private void btnScan_Click(object sender, RoutedEventArgs e)
         {
-            // A scan first reconnects when the last reported status was off-line or no response,
-            // closing the old connection as Settings does.
+            // A scan first reconnects when the last reported status was off-line or no response.
             if (data.StatusFlags.OFF_LINE || data.StatusFlags.NO_RESPONSE)
             {
-                scanner.Close();
                 ConnectScanner();
             }
 
@@ -307,15 +305,15 @@ namespace JaltaZo
             if (dialog.ShowDialog() == true)
             {
                 Log("Settings updated");
-                scanner.Close();
                 ConnectScanner();
             }
         }
 
         private void ConnectScanner()
         {
-            // A new EpsonScanner replaces the old field, with a default device name passed to Or
-            // when the setting is empty.
+            // A new EpsonScanner replaces the old one, which is closed first, with a default device
+            // name passed to Or when the setting is empty.
+            scanner?.Close();
             scanner = new Epson.EpsonScanner(Properties.Settings.Default.DeviceName.Or("TM-S1000U"));
             scanner.SetConsumer(this);
 
