@@ -361,8 +361,8 @@ namespace JaltaZo
         {
             // Each line is flushed after it is written; with no log file open the call does
             // nothing.
-            logFile?.WriteLineAsync(message ?? "null")
-                   ?.ContinueWith(t => logFile?.FlushAsync());
+            logFile?.WriteLine(message ?? "null");
+            logFile?.Flush();
         }
 
         /// <summary>
@@ -609,8 +609,7 @@ namespace JaltaZo
                 try
                 {
                     // From here on WriteLog writes to this file, the earlier one being closed.
-                    // Synchronized, so lines from several threads, or while a flush is pending,
-                    // are written one at a time.
+                    // Synchronized, so lines from several threads are written one at a time.
                     logFile?.Dispose();
                     logFile = null;
                     logFile = TextWriter.Synchronized(File.CreateText(dialog.FileName));
