@@ -4,7 +4,6 @@
  * routing-number table from an embedded tab-separated resource, and StartHelp opens the help page
  * in the default browser.
  */
-using Epson.TWAIN.DSPort;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,7 +12,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace JaltaZo
 {

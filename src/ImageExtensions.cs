@@ -6,10 +6,8 @@
 using System.Windows.Media.Imaging;
 using System.IO;
 using System.Drawing;
-using System.Windows.Media.TextFormatting;
 using System;
 using System.Drawing.Imaging;
-using Epson.TWAIN.DSPort;
 
 namespace JaltaZo
 {

@@ -10,7 +10,6 @@
 using Epson;
 using Microsoft.Win32;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -20,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using JaltaZo.Models;
 using JaltaZo.WebApi;
-using static com.epson.bank.driver.BNKLib;
 
 namespace JaltaZo
 {
