@@ -673,11 +673,11 @@ namespace JaltaZo
 
             if (cb.Name == "cbRoutingNumber" && routing != null && routing.Value.HasValue())
             {
-                data.SelectedItem.RoutingNumber = routing?.Value;
+                data.SelectedItem.RoutingNumber = routing.Value;
                 // Looks up the bank by the exact routing value, then with leading zeros removed,
                 // so "012345678" also finds "12345678".
-                if (App.RoutingNumbers.TryGetValue(routing?.Value, out var bank)
-                 || App.RoutingNumbers.TryGetValue(routing?.Value.TrimStart('0'), out bank))
+                if (App.RoutingNumbers.TryGetValue(routing.Value, out var bank)
+                 || App.RoutingNumbers.TryGetValue(routing.Value.TrimStart('0'), out bank))
                 {
                     txtBankName.Text = bank;
                 }
@@ -685,13 +685,13 @@ namespace JaltaZo
 
             if (cb.Name == "cbAccountNumber" && account != null && account.Value.HasValue())
             {
-                data.SelectedItem.AccountNumber = account?.Value;
+                data.SelectedItem.AccountNumber = account.Value;
             }
 
             if (cb.Name == "cbCheckNumber"
                 && check != null && check.Value.HasValue())
             {
-                data.SelectedItem.CheckNumber = check?.Value;
+                data.SelectedItem.CheckNumber = check.Value;
             }
 
             var micr = data.SelectedItem.MicrData;
