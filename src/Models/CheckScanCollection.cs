@@ -23,7 +23,7 @@ internal class CheckScanCollection: ObservableCollection<CheckScan>
     {
         this.name = name;
 
-        CollectionChanged += new NotifyCollectionChangedEventHandler(OnCollectionChanged);
+        CollectionChanged += OnCollectionChanged;
     }
 
     private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
