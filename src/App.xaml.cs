@@ -50,10 +50,10 @@ namespace JaltaZo
 
         private static void DeleteCacheFiles()
         {
-            int e = 0;
+            int failures = 0;
             // A pass ends when the queue is empty or after ten failures. A file that keeps failing
             // stays at the head, so later files wait for the next pass.
-            while (CacheFiles.Count > 0 && e < 10)
+            while (CacheFiles.Count > 0 && failures < 10)
             {
                 try
                 {
@@ -68,7 +68,7 @@ namespace JaltaZo
                 }
                 catch
                 {
-                    e++;
+                    failures++;
                     // Waits one second before retrying the same head file, so one stubborn file
                     // can hold a pass for about ten seconds.
                     Task.Delay(1000).Wait();
